@@ -6,6 +6,7 @@ public interface CustomerCfg
     string getCustomerTag();
     string getCustomerName();
     string getSkinTag();
+    string getModulesSkinTag();
     string getGameName();
     /// <summary>
     /// The three stage methods return separate server lists and versions for release, pre-deploy

@@ -14,6 +14,10 @@ internal class CustomerJalveTia : CustomerCfg
     {
         return "Default";
     }
+    public string getModulesSkinTag()
+    {
+        return "";
+    }
     public string getGameName()
     {
         return "宝藏之城";

@@ -14,6 +14,10 @@ internal class CustomerOthers : CustomerCfg
     {
         return "Others";
     }
+    public string getModulesSkinTag()
+    {
+        return "";
+    }
     public string getGameName()
     {
         return "其他游戏";

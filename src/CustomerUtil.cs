@@ -57,6 +57,10 @@ public class CustomerUtil : CustomerCfg
     {
         return customerCfg.getSkinTag();
     }
+    public string getModulesSkinTag()
+    {
+        return customerCfg.getModulesSkinTag();
+    }
     public string getGameName()
     {
         return customerCfg.getGameName();

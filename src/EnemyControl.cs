@@ -65,6 +65,7 @@ public class EnemyControl : MonoBehaviour
                 transform.rotation = Quaternion.Euler(0, angleY, angleZ);
             }
             lastPosition = transform.position;
+            updateVisionData();
         }
 
     }

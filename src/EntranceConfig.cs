@@ -32,19 +32,19 @@ public class EntranceConfig
 
     //正式
     public static EntranceConfig GenRelease() {
-        return GamesCfgUtil.Instance.getReleaseServerCfg();
+        return CustomerUtil.Instance.getReleaseServerCfg();
     }
 
     //测试
     public static EntranceConfig GenPreDeploy()
     {
-        return GamesCfgUtil.Instance.getPreDeployServerCfg();
+        return CustomerUtil.Instance.getPreDeployServerCfg();
     }
 
 
     //开发
     public static EntranceConfig GenDeploy()
     {
-        return GamesCfgUtil.Instance.getDeployServerCfg();
+        return CustomerUtil.Instance.getDeployServerCfg();
     }
 }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
 using System.Security;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 
 #region FileMap
@@ -187,7 +190,7 @@ public class AbObject
 
             str += "]";
         }
-        return string.Format("Use:{1}, \tReference:{2}, \tName:{0}, {5}Length:{3}, \t{4} \n", Name, UsedCount, ReferenceCount, FileUtils.Instance.ToNetSize(Length), str, "".PadRight(pad + 2));
+        return string.Format("Use:{1}, \tReference:{2}, \tName:{0}, {5}Length:{3}, \t{4} \n", Name, UsedCount, ReferenceCount, _c.ToNetSize(Length), str, "".PadRight(pad + 2));
     }
 }
 /// <summary>
@@ -519,4 +522,197 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
 
     }
 
+}
+
+// Files under the writable folder, loads through UnityWebRequest and the Lua file lookups.
+public class FileUtils
+{
+    private static FileUtils s_instance;
+    private readonly Dictionary<string, byte[]> luaFiles = new Dictionary<string, byte[]>();
+
+    public static FileUtils Instance
+    {
+        get
+        {
+            if (s_instance == null)
+            {
+                s_instance = new FileUtils();
+            }
+            return s_instance;
+        }
+    }
+
+    public string WritablePath
+    {
+        get { return Application.persistentDataPath + "/"; }
+    }
+
+    public string DataPath
+    {
+        get
+        {
+            RuntimePlatform p = Application.platform;
+            if (p == RuntimePlatform.WindowsEditor || p == RuntimePlatform.OSXEditor || p == RuntimePlatform.LinuxEditor)
+            {
+                return Application.dataPath + "/";
+            }
+            return WritablePath + "script/";
+        }
+    }
+
+    public string GetFullPath(string rel)
+    {
+        return WritablePath + rel;
+    }
+
+    public bool ExistFile(string path)
+    {
+        return File.Exists(path);
+    }
+
+    public void DelFile(string path)
+    {
+        if (File.Exists(path))
+        {
+            File.Delete(path);
+        }
+    }
+
+    public void DeleteDic(string dir)
+    {
+        if (!Directory.Exists(dir))
+        {
+            return;
+        }
+        foreach (string f in Directory.GetFiles(dir))
+        {
+            File.Delete(f);
+        }
+        foreach (string d in Directory.GetDirectories(dir))
+        {
+            Directory.Delete(d, true);
+        }
+    }
+
+    public bool isEmptyDic(string dir)
+    {
+        return !Directory.Exists(dir) || Directory.GetFileSystemEntries(dir).Length == 0;
+    }
+
+    public byte[] GetBytesFromFile(string path)
+    {
+        return File.Exists(path) ? File.ReadAllBytes(path) : null;
+    }
+
+    public string GetStringFromFile(string path)
+    {
+        return File.Exists(path) ? File.ReadAllText(path) : null;
+    }
+
+    public void WriteFile(string path, string text)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, text);
+    }
+
+    public string ReadFileEnc(string path)
+    {
+        return CEnc.Decrypt(File.ReadAllText(path));
+    }
+
+    public void WriteFileEnc(string path, string text)
+    {
+        WriteFile(path, CEnc.Encrypt(text));
+    }
+
+    public IEnumerator onloadData(string uri, Action<string> ok, Action fail)
+    {
+        return Load(uri, req => ok(req.downloadHandler.text), fail);
+    }
+
+    public IEnumerator onloadData(string uri, Action<string, byte[]> ok, Action fail)
+    {
+        return Load(uri, req => ok(uri, req.downloadHandler.data), fail);
+    }
+
+    private IEnumerator Load(string uri, Action<UnityWebRequest> ok, Action fail)
+    {
+        UnityWebRequest req = UnityWebRequest.Get(uri);
+        yield return req.SendWebRequest();
+        if (req.isNetworkError || req.isHttpError)
+        {
+            _l.w("load fail:" + uri + "," + req.error);
+            req.Dispose();
+            fail?.Invoke();
+            yield break;
+        }
+        ok(req);
+        req.Dispose();
+    }
+
+    public IEnumerator DownloadFile(int timeoutSeconds, string url, string localPath, Action<int> percent, Action<bool> done)
+    {
+        UnityWebRequest req = UnityWebRequest.Get(url);
+        req.timeout = timeoutSeconds;
+        req.SendWebRequest();
+        while (!req.isDone)
+        {
+            percent?.Invoke((int)(req.downloadProgress * 100));
+            yield return null;
+        }
+        bool success = !(req.isNetworkError || req.isHttpError);
+        if (success)
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(localPath));
+                File.WriteAllBytes(localPath, req.downloadHandler.data);
+                percent?.Invoke(100);
+            }
+            catch (Exception e)
+            {
+                _l.e(e);
+                success = false;
+            }
+        }
+        else
+        {
+            _l.e("download fail:" + url + "," + req.error);
+        }
+        req.Dispose();
+        done(success);
+    }
+
+    public string GetLuaFullPath(string name, ref bool found)
+    {
+        foreach (string dir in GameMgr.Instance.SearchPaths)
+        {
+            string path = dir + name;
+            if (File.Exists(path))
+            {
+                found = true;
+                return path;
+            }
+        }
+        found = false;
+        return null;
+    }
+
+    public byte[] GetCacheLuaFile(string name, string path)
+    {
+        if (!luaFiles.TryGetValue(name, out byte[] bytes))
+        {
+            bytes = GetBytesFromFile(path);
+            if (bytes != null)
+            {
+                luaFiles[name] = bytes;
+            }
+        }
+        return bytes;
+    }
+
+    public void clearFilePath()
+    {
+        luaFiles.Clear();
+    }
 }

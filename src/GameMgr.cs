@@ -6,16 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Read from Library/runMode.dat. It keeps default values when the file is absent, empty or not
-/// valid JSON.
-/// </summary>
-public class RunModeData
-{
-    public ClientRunMode RunMode { get; set; }
-    public string FontDir { get; set; }
-}
-
-/// <summary>
 /// BundleMgr reads the static RunModeData, which stays null until setRunMode has run, for example
 /// through the first GameMgr.Instance access.
 /// </summary>

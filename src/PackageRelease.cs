@@ -38,7 +38,7 @@ public class PackageRelease
 		if (waitTime > 0) yield return new WaitForSeconds(waitTime);
 
 		_l.l("=======================current run mode:{0}======================", GameMgr.RunModeData.RunMode);
-		if (GameMgr.RunModeData.RunMode == RunMode.ROM)
+		if (GameMgr.RunModeData.RunMode == ClientRunMode.PACK)
 		{
 			msgAction("验证文件中。。。");
 			//读取原文件md5

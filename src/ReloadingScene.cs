@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using UnityEngine.SceneManagement;
-using DG.Tweening;
 
 /// <summary>
 /// Intermediate scene that tears down schedulers, pooled assets and Lua state before loading

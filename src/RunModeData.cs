@@ -30,4 +30,6 @@ public class RunModeData
     public string GameTag { get; set; }
 
     public string DeviceId { get; set; }
+
+    public string FontDir { get; set; }
 }

@@ -35,7 +35,7 @@ public class UpgradeLayer : MonoBehaviour
 
         // Upgrade resources come from bundles for the current skin; the background is created only
         // after both have loaded.
-        string skinPathTag = GamesCfgUtil.Instance.getSkinTag();
+        string skinPathTag = CustomerUtil.Instance.getSkinTag();
         string[] bundleNames = new string[2];
         bundleNames[0] = "skins/" + skinPathTag.ToLower() + "/res/upgrade_res.ab";
         bundleNames[1] = "skins/" + skinPathTag.ToLower() + "/res/upgrade_pfb.ab";

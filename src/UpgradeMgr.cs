@@ -137,8 +137,8 @@ public class UpgradeMgr
             byte[] bytes = FileUtils.Instance.GetCacheLuaFile("InitialAbFiles.lua", filePath);
             string str = System.Text.Encoding.UTF8.GetString(bytes);
 
-            string skinTag = GamesCfgUtil.Instance.getSkinTag();
-            string modeSkinTag = GamesCfgUtil.Instance.getModulesSkinTag();
+            string skinTag = CustomerUtil.Instance.getSkinTag();
+            string modeSkinTag = CustomerUtil.Instance.getModulesSkinTag();
             str = str.Replace("modules/", "modules"+modeSkinTag.ToLower()+"/");
             str = str.Replace("skins/default", "skins/"+skinTag.ToLower());
             if (_v.isEmpty(str))

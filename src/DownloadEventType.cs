@@ -1,0 +1,12 @@
+public enum DownloadEventType
+{
+    DOWNLOAD_PROGEESS,
+    DOWNLOAD_FINISHED,
+    DOWNLOAD_ERROR,
+    VERIFY_CRC,
+    CRC_ERROR,
+    UNZIP,
+    UNZIP_ERROR,
+    SINGLE_HANDLED,
+    FINISHED
+}
