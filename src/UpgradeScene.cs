@@ -76,7 +76,7 @@ public class UpgradeScene : MonoBehaviour
         {
             ShowAppStartError(status);
         }
-        else if(packageRelease.ReleaseScriptCount <= 1)
+        else if(packageRelease.ReleaseScriptCount < 1)
         {//有一次重新解压缩机会
             packageRelease.ReleaseScriptCount++;
             StartCoroutine(this.packageRelease.ReleaseScript((msg) =>
