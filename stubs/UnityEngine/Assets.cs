@@ -60,7 +60,7 @@ namespace UnityEngine
                 else if (name.EndsWith(".wav") || name.EndsWith(".mp3")) obj = new AudioClip();
                 else if (name.EndsWith(".prefab"))
                     obj = new GameObject(asset, EngineHost.prefabs.TryGetValue(name, out var b) ? b : () => new GameObject(asset));
-                else obj = new TextAsset { bytes = data };
+                else obj = new Object();
                 obj.name = asset;
                 loaded[name] = obj;
             }
@@ -72,11 +72,6 @@ namespace UnityEngine
             if (unloadAllLoadedObjects) foreach (var o in loaded.Values) o.destroyed = true;
             destroyed = true;
         }
-    }
-
-    public class TextAsset : Object
-    {
-        public byte[] bytes { get; internal set; }
     }
 
     public class Texture : Object
@@ -149,7 +144,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
     }
 
@@ -170,7 +164,7 @@ namespace UnityEngine
                 float t = -b - (float)Math.Sqrt(disc);
                 if (t < 0) t = -b + (float)Math.Sqrt(disc);
                 if (t < 0 || t > maxDistance || (hitInfo.collider != null && t >= hitInfo.distance)) continue;
-                hitInfo = new RaycastHit { collider = c, distance = t, point = origin + dir * t };
+                hitInfo = new RaycastHit { collider = c, distance = t };
             }
             return hitInfo.collider != null;
         }

@@ -56,7 +56,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public float fillAmount { get; set; } = 1;
-        public Sprite sprite { get; set; }
     }
 
     public class Selectable : UIBehaviour
