@@ -29,12 +29,7 @@ public static class TestEnv
     // runMode: the contents of Library/runMode.dat, or null for none (PACK mode by default).
     public static void Reset(string runMode = null, bool sampleData = true)
     {
-        if (!LuaMgr.IS_LUA_DISPOSE) LuaMgr.Instance.DisposeLua();
-        LogSender.Instance.Dispose();
-        EngineHost.Reset();
-        foreach (var t in typeof(GameMgr).Assembly.GetTypes())
-            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-                if (f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !t.IsGenericTypeDefinition) f.SetValue(null, null);
+        Restart();
         Root = Directory.CreateTempSubdirectory("game").FullName;
         Directory.SetCurrentDirectory(Root);
         GameHost.SetPaths(Root + "/Data", Root + "/Persistent");
@@ -45,12 +40,23 @@ public static class TestEnv
             Directory.CreateDirectory("Library");
             File.WriteAllText("Library/runMode.dat", runMode);
         }
-        GameHost.Register();
         Server?.Stop();
         ServerDir = Root + "/server";
         Copy(Path.Combine(RepoData, "server"), ServerDir);
         Server = new UpgradeServer.StandInServer(ServerDir);
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Server.Start());
+    }
+
+    // A new start of the app: new engine state and game singletons, the host's scenes, same folders.
+    public static void Restart()
+    {
+        if (!LuaMgr.IS_LUA_DISPOSE) LuaMgr.Instance.DisposeLua();
+        LogSender.Instance.Dispose();
+        EngineHost.Reset();
+        foreach (var t in typeof(GameMgr).Assembly.GetTypes())
+            foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+                if (f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !t.IsGenericTypeDefinition) f.SetValue(null, null);
+        GameHost.Register();
     }
 
     static void Copy(string from, string to)

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -20,18 +19,12 @@ public class UpgradeTests
 
     static bool InLogin() { return EngineHost.ActiveScene == "LoginScene" && TestEnv.Logged("main(LOGIN)"); }
 
-    // A new start of the app: new engine state and game singletons, same folders.
+    // A new start of the app in the same folders.
     static void Start(bool reset = true)
     {
         if (reset)
         {
-            if (!LuaMgr.IS_LUA_DISPOSE) LuaMgr.Instance.DisposeLua();
-            LogSender.Instance.Dispose();
-            EngineHost.Reset();
-            foreach (var t in typeof(GameMgr).Assembly.GetTypes())
-                foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-                    if (f.FieldType == t && !f.IsInitOnly && !f.IsLiteral && !t.IsGenericTypeDefinition) f.SetValue(null, null);
-            GameHost.Register();
+            TestEnv.Restart();
         }
         EngineHost.LoadScene("UpgradeScene");
     }
