@@ -51,8 +51,15 @@ public class LuaMgr
         return FileUtils.Instance.GetCacheLuaFile(name, path);
     }
 
+    /// <summary>
+    /// After ReloadingScene disposed Lua, the next scene's first call here starts it again.
+    /// </summary>
     public Action<string> getGlobalFun(string name)
     {
+        if (IS_LUA_DISPOSE)
+        {
+            Init();
+        }
         LuaFunction fun = Env.Global.Get<LuaFunction>(name);
         if (fun == null)
         {

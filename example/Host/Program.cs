@@ -67,7 +67,11 @@ public static class GameHost
         });
         EngineHost.RegisterScene("LoginScene", () => Add<StartScene>("StartScene", null).sceneType = SceneType.LOGIN);
         EngineHost.RegisterScene("MainScene", () => Add<StartScene>("StartScene", null).sceneType = SceneType.HALL);
-        EngineHost.RegisterScene("LoadingScene", () => Add<LoadingScene>("LoadingScene", null));
+        EngineHost.RegisterScene("LoadingScene", () =>
+        {
+            Add<StartScene>("StartScene", null).sceneType = SceneType.LOADING;
+            Add<LoadingScene>("LoadingScene", null);
+        });
         EngineHost.RegisterScene("ReloadingScene", () => Add<ReloadingScene>("ReloadingScene", null).imgAppbgObj = Node("imgAppbg", null));
         EngineHost.RegisterPrefab(LoadingLayerPrefab, () =>
         {
@@ -93,6 +97,8 @@ public static class GameHost
         EngineHost.TextChanged = text => Console.WriteLine("[screen] " + PathOf(text.transform) + ": " + text.text);
         var lines = new ConcurrentQueue<string>();
         new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Enqueue(l.Trim()); }) { IsBackground = true }.Start();
+        // The host stands in for the phone's player, so pause and resume reach Lua's appFocus.
+        Application.platform = RuntimePlatform.Android;
         EngineHost.LoadScene("UpgradeScene");
         while (!EngineHost.QuitRequested)
         {

@@ -107,7 +107,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute
     {
-        public RequireComponent(Type type) { }
+        public readonly Type type;
+        public RequireComponent(Type type) { this.type = type; }
     }
 
     public class AddComponentMenu : Attribute

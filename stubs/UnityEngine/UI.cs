@@ -55,7 +55,8 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public float fillAmount { get; set; } = 1;
+        float fill = 1;
+        public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
     }
 
     public class Selectable : UIBehaviour

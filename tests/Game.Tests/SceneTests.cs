@@ -11,6 +11,15 @@ public class SceneTests
 
     static void Host() { GameMgr.Instance.SceneMonoBehaviour = new GameObject("host").AddComponent<MonoBehaviour>(); }
 
+    // main.lua in pack mode's search path; its entries log what they are called with.
+    static void MainLua()
+    {
+        GameMgr.Instance.InitSearchPath();
+        Directory.CreateDirectory(TestEnv.Writable + "script/Modular");
+        File.WriteAllText(TestEnv.Writable + "script/Modular/main.lua", "local log = CS.UnityEngine.Debug.Log\n" +
+            "function main(s) log('main(' .. s .. ')') end\nfunction loadingScene(s) log('loadingScene(' .. s .. ')') end");
+    }
+
     static void Loading(string tip)
     {
         LoadingScene.LoadingLayerAbName = GameHost.LoadingLayerPrefab;
@@ -26,6 +35,7 @@ public class SceneTests
     public void LoadingSceneLoadsItsBundleUnloadsOldOnesAndOpensNextScene()
     {
         TestEnv.Reset();
+        MainLua();
         Host();
         bool loaded = false;
         LuaCall.LoadBundles(new[] { Common, Skin + "upgrade_pfb.ab" }, p => { }, () => loaded = true, false);
@@ -34,7 +44,7 @@ public class SceneTests
         Loading("tip");
         var layer = LoadingScene.loadingLayer;
         Assert.Equal("tip", layer.txtTip.text);
-        Assert.True(TestEnv.Logged("loading progress 7"));
+        Assert.True(TestEnv.Logged("loading progress 7") && TestEnv.Logged("loadingScene(LOADING)"));
         Assert.Null(BundleMgr.Instance.LoadPrefab(GameHost.LoadingLayerPrefab));
         Assert.NotNull(BundleMgr.Instance.LoadSprite("Modular/Skins/Default/Res/Upgrade/upgrade_bg.png"));
         LoadingScene.SetProgress(100);
@@ -53,9 +63,7 @@ public class SceneTests
     public void LogoutDisposesLuaThenOpensLoginMainOrUpgradeScene()
     {
         TestEnv.Reset();
-        GameMgr.Instance.InitSearchPath();
-        Directory.CreateDirectory(TestEnv.Writable + "script/Modular");
-        File.WriteAllText(TestEnv.Writable + "script/Modular/main.lua", "function main(s) end");
+        MainLua();
         Host();
         foreach (var (next, scene) in new[] { ("LoginScene", "LoginScene"), ("MainScene", "MainScene"), ("Other", "UpgradeScene") })
         {
@@ -67,6 +75,8 @@ public class SceneTests
             Assert.True(LuaMgr.IS_LUA_DISPOSE);
             Assert.True(TestEnv.Run(() => EngineHost.ActiveScene == scene));
         }
+        // The new Lua state, started when MainScene asked for main, got the scene type.
+        Assert.True(TestEnv.Logged("main(HALL)"));
         ReloadingScene.NextScene = "LoginScene";
     }
 
