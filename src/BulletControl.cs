@@ -30,12 +30,13 @@ public class BulletControl : MonoBehaviour
         Vector3 dir = (transform.position - sceneCamera.transform.position) * 3f;
         Debug.DrawRay(sceneCamera.transform.position, dir, Color.blue);
         // The ray runs from the camera through the bullet to three times its distance, so hits are
-        // judged as seen from the camera. The hit collider must sit two levels below an
-        // EnemyControl.
+        // judged as seen from the camera. Only a collider two levels below an EnemyControl counts
+        // as a hit; scenery, bullets and the aircraft are passed over.
         if (Physics.Raycast(sceneCamera.transform.position, dir, out RaycastHit hit, dir.magnitude))
         {
-            EnemyControl enemyControl = hit.collider.transform.parent.parent.transform.GetComponent<EnemyControl>();
-            if(enemyControl.isActive)
+            Transform holder = hit.collider.transform.parent;
+            EnemyControl enemyControl = holder != null && holder.parent != null ? holder.parent.GetComponent<EnemyControl>() : null;
+            if(enemyControl != null && enemyControl.isActive)
             {
                 _l.l(" 碰撞到 " + enemyControl.gameObject.name + " indexId: " + enemyControl.indexId);
                 collisionLuaBack.Call(enemyControl.indexId, transform.position);

@@ -156,7 +156,7 @@ public class BundleMgr
         if (GameMgr.RunModeData.RunMode == ClientRunMode.DEBUG)
         {
             // DEBUG loads the bundle by its plain name and skips download state and CRC checks.
-            yield return onLoadBundle(assetBundleName, () => { processHandler(2, 100); });
+            yield return onLoadBundle(assetBundleName, () => { processHandler(2, 100); }, () => { processHandler(0, 0); });
         }
         else
         {
@@ -467,12 +467,24 @@ public class BundleMgr
 
     protected IEnumerator onLoadBundle(string name, Action handler, Action loadFail)
     {
-        // While the same name is loading, this call only stores its handler and ends without
-        // waiting. The running load calls its own handler argument, not the stored one.
+        // While the same name is loading, this call waits for that load to end, then calls its own
+        // handler if the bundle is loaded, else its loadFail.
         if (m_prebundles.ContainsKey(name))
         {
             m_prebundles[name] = handler;
             _l.e("preloadBundle 正在加载中!" + name);
+            while (m_prebundles.ContainsKey(name))
+            {
+                yield return null;
+            }
+            if (m_bundles.ContainsKey(name))
+            {
+                handler();
+            }
+            else if (loadFail != null)
+            {
+                loadFail();
+            }
             yield break;
         }
 

@@ -328,7 +328,7 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
     /// <summary>
     /// Must run before any drag event, since posList is built here. Content becomes one page width
     /// per child. Page positions are evenly spaced; for example, 5 children give 0, 0.25, 0.5,
-    /// 0.75, 1. In loop mode it starts on page 1.
+    /// 0.75, 1, and a single child gives 0. In loop mode it starts on page 1.
     /// </summary>
     public void Init(bool loop= false)
     {
@@ -346,7 +346,7 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDrag
 
         for (int i = 0; i < count; i++)
         {
-            posList.Add((i * 1.0f) / (count - 1));
+            posList.Add(count > 1 ? (i * 1.0f) / (count - 1) : 0);
         }
         int panelCount = count - 1;
         pagePercent = panelCount > 0 ? 1.0f / panelCount : 1f;

@@ -65,11 +65,11 @@ public class UpgradeDialogLayer : MonoBehaviour
         // Stops any running countdown, so a manual click and a timed one do not both fire.
         StopAllCoroutines();
 
-        // The action is cleared after it runs, so further clicks do nothing until a new Show call
-        // sets it again.
+        // The action is cleared and the dialog closed before it runs, so further clicks do nothing
+        // until a new Show call sets it again, and a Show call made by the action stays shown.
         if (btnClickAction != null)
         {
-            btnClickAction();
+            Action action = btnClickAction;
             btnClickAction = null;
 
             if (isClose)
@@ -86,6 +86,7 @@ public class UpgradeDialogLayer : MonoBehaviour
                 BtnNoticeSure.interactable = false;
             }
 
+            action();
             _l.l("on btn click.");
         }
     }

@@ -57,6 +57,12 @@ public class BundleTests
         Assert.Null(B.LoadAudioClip(Wav));
         Assert.Equal(new[] { 1, 2 }, Load("skins/default/res/upgrade_pfb.ab", "modules/common.ab"));
         Assert.NotNull(B.LoadPrefab("Assets/Modular/Skins/Default/Res/Upgrade/UpgradeBgLayer.prefab"));
+
+        // Two loads of one bundle at once: the second waits for the first, then calls its own handler.
+        int calls = 0;
+        B.LoadBundle("skins/default/res/upgrade_res.ab", () => calls++);
+        B.LoadBundle("skins/default/res/upgrade_res.ab", () => calls++);
+        Assert.True(TestEnv.Run(() => calls == 2, 2));
     }
 
     [Fact]

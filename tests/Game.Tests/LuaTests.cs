@@ -123,6 +123,13 @@ function boom() error('boom') end";
             enemy.isActive = false;
             TestEnv.Frames(1);
             Assert.Equal("3@1,7.5,0;", env.Global.Get<string>("hits"));
+
+            // Scenery with no enemy above it, on the ray and nearer than the enemy: no hit, no error.
+            enemy.isActive = true;
+            new GameObject("rock", typeof(SphereCollider)).transform.position = new Vector3(1.5f, 3.75f, 0);
+            TestEnv.Frames(1);
+            Assert.Equal("3@1,7.5,0;", env.Global.Get<string>("hits"));
+            Assert.False(TestEnv.Logged("NullReferenceException"));
         }
     }
 }

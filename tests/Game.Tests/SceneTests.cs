@@ -204,11 +204,18 @@ public class SceneTests
         Assert.Equal(4, runs);
         Assert.False(d.gameObject.activeSelf);
 
+        // An action that shows the next dialog leaves it shown, with its own action.
+        d.ShowNotice("n", () => d.ShowPop("next", () => runs++));
+        EngineHost.Click(N + "BtnNoticeSure");
+        Assert.Equal("next", TestEnv.Text(P + "TxtPop"));
+        EngineHost.Click(P + "BtnPopSure");
+        Assert.Equal(5, runs);
+
         d.ShowPop("p", () => runs++);
         Assert.Equal("p", TestEnv.Text(P + "TxtPop"));
         EngineHost.Click(P + "BtnPopCancel");
         Assert.True(EngineHost.QuitRequested);
-        Assert.Equal(4, runs);
+        Assert.Equal(5, runs);
     }
 
     [Fact]

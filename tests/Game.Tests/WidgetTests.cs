@@ -92,6 +92,14 @@ public class WidgetTests
         Assert.Equal((0.25f, 1), (Pos(p), p.GetPageIndex()));
         Assert.Equal(1f, Drag(p, 0.05f)); // onto the first page: jumps to the last, slides to the one before
         Assert.Equal((0.75f, 3), (Pos(p), p.GetPageIndex()));
+
+        // A single page sits at 0, and a drag settles back on it.
+        var one = new GameObject("pv1", typeof(RectTransform), typeof(ScrollRect)).AddComponent<PageView>();
+        one.content = (RectTransform)new GameObject("c1", typeof(RectTransform)).transform;
+        new GameObject("only").transform.SetParent(one.content);
+        one.Init();
+        Drag(one, 0.3f);
+        Assert.Equal((0f, 0), (Pos(one), one.GetPageIndex()));
     }
 
     [Fact]
